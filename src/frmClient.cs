@@ -49,6 +49,7 @@ namespace DocumentLibraryClient
         private string _clientPfad = String.Empty;
         private string _serverIP = String.Empty;
         private string _kundenname = String.Empty;
+        private string _smtpServer = "smtp.gmail.com";
 
         private ChannelFactory<IDocumentLibraryService.IDocumentLibraryService> scf;
 
@@ -95,6 +96,9 @@ namespace DocumentLibraryClient
                     _serverPortNumber = Int32.Parse(inifile.IniReadValue(IniSection, "SRVPORT"));
                     _serverIP = inifile.IniReadValue(IniSection, "SRVIP");
                     _kundenname = inifile.IniReadValue(IniSection, "KUNDE");
+                    string smtpServer = inifile.IniReadValue(IniSection, "SMTPSRV");
+                    if (smtpServer != String.Empty)
+                        _smtpServer = smtpServer;
 
                 }
                 catch (Exception ext)
@@ -749,7 +753,7 @@ namespace DocumentLibraryClient
         {
             try
             {
-                SmtpClient smtpClient = new SmtpClient("smtp.gmail.com", 587);
+                SmtpClient smtpClient = new SmtpClient(_smtpServer, 587);
                 smtpClient.UseDefaultCredentials = false;
                 smtpClient.Credentials = new NetworkCredential("monitor.sender@service.example", "<SMTP_PASSWORD>");
                 smtpClient.EnableSsl = true;
