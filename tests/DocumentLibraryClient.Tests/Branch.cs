@@ -72,9 +72,9 @@ namespace DocumentLibraryClient.Tests
                 File.WriteAllText(Path.Combine(folder, name), name + " " + Root);
         }
 
-        public static string[] Names(string folder, string pattern = "*")
+        public static string[] Names(string folder)
         {
-            return Directory.GetFileSystemEntries(folder, pattern).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
+            return Directory.GetFileSystemEntries(folder).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
         }
 
         public static string[] Entries(string zip)

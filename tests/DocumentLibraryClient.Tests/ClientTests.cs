@@ -137,7 +137,7 @@ namespace DocumentLibraryClient.Tests
                 for (int tick = 1; tick <= 22; tick++)
                     branch.Tick();
 
-                for (int wait = 0; wait < 100 && !mails.Any(l => l.Contains("Daten konnten")); wait++)
+                for (int wait = 0; wait < 100 && !mails.ToArray().Any(l => l.Contains("Daten konnten")); wait++)
                     Thread.Sleep(100);
                 lock (mails)
                 {
