@@ -220,7 +220,7 @@ namespace DocumentLibraryClient
             {
                 cWriteLog.WriteLogFile("Client Fehler bei FileExists: " + e.Message + " Stack: " + e.StackTrace);
                 if (scf != null)
-                    scf.Close();
+                    scf.Abort();
                 return "NACK";
             }
         }
@@ -240,9 +240,8 @@ namespace DocumentLibraryClient
                 if (fileInBytes != null)
                 {
                     cWriteLog.WriteLogFile("Client Download File from Server: " + filename);
-                    System.IO.FileStream fileStream = new System.IO.FileStream(filepath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-                    fileStream.Write(fileInBytes, 0, fileInBytes.Length);
-                    fileStream.Close();
+                    using (System.IO.FileStream fileStream = new System.IO.FileStream(filepath, System.IO.FileMode.Create, System.IO.FileAccess.Write))
+                        fileStream.Write(fileInBytes, 0, fileInBytes.Length);
                     scf.Close();
                     
                 }
@@ -290,14 +289,14 @@ namespace DocumentLibraryClient
 
         private Boolean PutSpecifiedFilesToZipFile(String[] filePattern, String zipname, String chkfile,String path)
         {
+            ZipOutputStream ziplist = null;
+            FileStream fs = null;
             try
             {
                 if (File.Exists(zipname))
                     File.Delete(zipname);
 
-                ZipOutputStream ziplist = new ZipOutputStream(File.Create(zipname));
-
-                FileStream fs = null;
+                ziplist = new ZipOutputStream(File.Create(zipname));
 
                for(int filecount=0;filecount<filePattern.Length;filecount++)
                {
@@ -343,6 +342,10 @@ namespace DocumentLibraryClient
             }
             catch (Exception)
             {
+                if (fs != null)
+                    fs.Close();
+                if (ziplist != null)
+                    ziplist.Close();
                 return false;
 
             }
@@ -532,8 +535,8 @@ namespace DocumentLibraryClient
                         lstInfo.Items.Add("File auf Server vorhanden -> " + filename);
                         if (DownloadFile(filename))
                         {
-                            ExtrahiereDateien(filename);
-                            lstInfo.Items.Add("File entpackt: " + filename);
+                            if (ExtrahiereDateien(filename))
+                                lstInfo.Items.Add("File entpackt: " + filename);
                         }
 
                     }
@@ -564,7 +567,7 @@ namespace DocumentLibraryClient
         }
 
 
-        private void ExtrahiereDateien(String filename)
+        private Boolean ExtrahiereDateien(String filename)
         {
 
             try
@@ -584,15 +587,15 @@ namespace DocumentLibraryClient
                 {
                     fastZip.ExtractZip(zipfile, tmpDir, "");
                     File.Delete(zipfile);
-                    MoveFilesFromSourceToDest(tmpDir, _clientPfad,false);
+                    return MoveFilesFromSourceToDest(tmpDir, _clientPfad,false);
 
                 }
             }
             catch (Exception ext)
             {
-
+                cWriteLog.WriteLogFile("Client Fehler bei ExtrahiereDateien: " + ext.Message + " Stack: " + ext.StackTrace);
             }
-
+            return false;
 
         }
 
@@ -628,7 +631,7 @@ namespace DocumentLibraryClient
 
         }
 
-        private void MoveFilesFromSourceToDest(string sPath, string dPath, bool isTempkasse)
+        private Boolean MoveFilesFromSourceToDest(string sPath, string dPath, bool isTempkasse)
         {
             try
             {
@@ -648,7 +651,7 @@ namespace DocumentLibraryClient
                 String[] files = Directory.GetFiles(dPath);
                 foreach (String exfile in files)
                 {
-                    if (exfile.ToLower().Contains(dest))
+                    if (dest != string.Empty && exfile.ToLower().Contains(dest))
                     {
                         existFile=false;
                     }
@@ -669,7 +672,7 @@ namespace DocumentLibraryClient
                 else
                 {
                     if (isTempkasse)
-                        return;
+                        return true;
 
                     int tmpcount = 0;
 
@@ -692,10 +695,12 @@ namespace DocumentLibraryClient
                     if (chkfiles.Length == 0)
                         Directory.Delete(sPath);
                 }
-
+                return true;
             }
             catch (Exception ext)
             {
+                cWriteLog.WriteLogFile("Client Fehler bei MoveFilesFromSourceToDest: " + ext.Message + " Stack: " + ext.StackTrace);
+                return false;
             }
         }
 
