@@ -767,13 +767,7 @@ namespace DocumentLibraryClient
                 System.Net.Mail.MailAddress to = new System.Net.Mail.MailAddress("monitor.admin@service.example");
                 System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage(from, to);
                 message.Subject = subj;
-
-                String content = text;
-
-                StringBuilder htmlBody = new StringBuilder();
-                htmlBody.Append(content);
-
-                message.Body = htmlBody.ToString();
+                message.Body = text;
                 smtpClient.Send(message);
             }
             catch (Exception e)
