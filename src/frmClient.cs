@@ -419,13 +419,13 @@ namespace DocumentLibraryClient
                         if (fileName == chkxfile.ToLower())
                         {
                             string zipname = path + "\\" + filID + "-kapr" + RandomString(4) + ".zip";
-                            string[] filesystem = new string[5];
-                            filesystem[0] = "kapr*.F" + filID;
-                            filesystem[1] = "karz*.F" + filID;
-                            filesystem[2] = "karp*.F" + filID;
-                            filesystem[3] = "kawz*.F" + filID;
-                            filesystem[4] = "kawp*.F" + filID;
-                            return ZipAndMakeTasks(zipname, filesystem, file,filID,path);
+                            string[] filePattern = new string[5];
+                            filePattern[0] = "kapr*.F" + filID;
+                            filePattern[1] = "karz*.F" + filID;
+                            filePattern[2] = "karp*.F" + filID;
+                            filePattern[3] = "kawz*.F" + filID;
+                            filePattern[4] = "kawp*.F" + filID;
+                            return ZipAndMakeTasks(zipname, filePattern, file,filID,path);
 
 
                         }
@@ -447,10 +447,10 @@ namespace DocumentLibraryClient
                                      if (fileName == otherchkufile.ToLower())
                                             {
                                                 string zipname = _clientPfad + "\\" + compareID + "-kaum" + RandomString(4) + ".zip";
-                                                string[] filesystem = new string[2];
-                                                filesystem[0] = "kawzsql-U.F" + filID+"-"+compareID;
-                                                filesystem[1] = "kawpsql-U.F" + filID+"-"+compareID;
-                                                return ZipAndMakeTasks(zipname, filesystem, file, compareID, path);
+                                                string[] filePattern = new string[2];
+                                                filePattern[0] = "kawzsql-U.F" + filID+"-"+compareID;
+                                                filePattern[1] = "kawpsql-U.F" + filID+"-"+compareID;
+                                                return ZipAndMakeTasks(zipname, filePattern, file, compareID, path);
 
 
                                             }
